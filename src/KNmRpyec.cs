@@ -43,7 +43,7 @@ namespace KNmRpyecBD
 
         /// <summary>
         /// Rebuilds the channel from the last address values and replays the last login input; a
-        /// login result of 1 is treated as failure and raised with the server's error text.
+        /// login result of 1 is treated as failure and raised with its error text.
         /// </summary>
         void InicializaServer()
         {
@@ -62,6 +62,9 @@ namespace KNmRpyecBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel being replaced is aborted, not closed, because it may have dropped.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             // The arguments are stored first so a later reconnect reuses the same endpoint values.
             com = new ServiceWrapper<IKNmRpyecWCF>(valueA, valueB).Channel;
         }
@@ -309,8 +312,8 @@ namespace KNmRpyecBD
         }
 
         /// <summary>
-        /// Returns the service's result code; a communication failure or timeout returns 0 with the
-        /// message in p_txtError instead of throwing.
+        /// Returns the service's result code; a communication failure or timeout returns 1, the
+        /// failure code, with the message in p_txtError instead of throwing.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {   
@@ -336,14 +339,14 @@ namespace KNmRpyecBD
                 // the server.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
 
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

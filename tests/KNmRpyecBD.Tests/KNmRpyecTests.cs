@@ -82,13 +82,13 @@ namespace KNmRpyecBD.Tests
         /// the server goes after a first login.
         /// </summary>
         [Fact]
-        public void ProgramLogin_SinServidor_DevuelveCeroYMensaje()
+        public void ProgramLogin_SinServidor_DevuelveUnoYMensaje()
         {
             Entrar();
             servidor.Close();
             object salida;
             string error;
-            Assert.Equal(0, Entrar(cliente, "ana", out salida, out error));
+            Assert.Equal(1, Entrar(cliente, "ana", out salida, out error));
             Assert.Equal(0, salida);
             Assert.False(string.IsNullOrEmpty(error));
         }
