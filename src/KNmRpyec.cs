@@ -321,12 +321,12 @@ namespace KNmRpyecBD
             {
                 // Stored before the cast so InicializaServer can replay this same input later.
                 g_data_in = p_data_in;
-                Object[] paramPoschistaIn = (Object[])p_data_in;
+                Object[] arrDataIn = (Object[])p_data_in;
 
-                Object[] paramPoschistaOut;
-                var ok = com.ProgramLogin(paramPoschistaIn, out paramPoschistaOut, out p_txtError);
+                Object[] arrDataOut;
+                var ok = com.ProgramLogin(arrDataIn, out arrDataOut, out p_txtError);
 
-                p_data_out = paramPoschistaOut;
+                p_data_out = arrDataOut;
                 return ok;
             }
             catch (FaultException ex)
@@ -366,10 +366,10 @@ namespace KNmRpyecBD
 
             try
             {
-                Object[] paramPoschistaOut;
-                var ok = com.Generic(pData, out paramPoschistaOut);
+                Object[] arrDataOut;
+                var ok = com.Generic(pData, out arrDataOut);
 
-                pDataOUT = paramPoschistaOut;
+                pDataOUT = arrDataOut;
                 return ok;
             }
             catch (FaultException ex)
@@ -446,10 +446,10 @@ namespace KNmRpyecBD
             try
             {
                 Object[] pArrAux = (Object[])pArrPrograma;
-                Object[] paramPoschistaOut;
-                com.BuscarPathProgramaArreglo(pArrAux, pStParams, pStTipUsua, pStCodUsua, out paramPoschistaOut);
+                Object[] arrDataOut;
+                com.BuscarPathProgramaArreglo(pArrAux, pStParams, pStTipUsua, pStCodUsua, out arrDataOut);
 
-                pDataOUT = paramPoschistaOut;
+                pDataOUT = arrDataOut;
             }
             catch (FaultException ex)
             {
