@@ -4,7 +4,6 @@ using KactusDiscovery;
 using KNmRpyecBD.ServiceReference;
 using System.ServiceModel;
 using Midas;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace KNmRpyecBD
 {
@@ -129,7 +128,7 @@ namespace KNmRpyecBD
             object[] arrParams;
             // A single non-array value is wrapped, e.g. the number 5 becomes a one-element array
             // holding 5.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 arrParams = (Object[])Params;
             }
@@ -475,9 +474,7 @@ namespace KNmRpyecBD
             try
             {
                 Object[] arrPgIn = (Object[])pDataIN;
-                var result = com.GenerarRMT(arrPgIn);
-
-                return result;
+                return com.GenerarRMT(arrPgIn);
             }
             catch (FaultException ex)
             {
